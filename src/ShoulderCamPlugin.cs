@@ -270,7 +270,7 @@ namespace ShoulderCam
         {
             CancelSwapGesture();
             ShoulderCamera.Shutdown();
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(Guid);
         }
     }
 }
