@@ -399,9 +399,9 @@ internal static class ShoulderCamera
     /// We do not depend on StableCamera at compile time; if it is absent, this
     /// is a no-op.
     /// </summary>
-    private static void SetStableCameraBodyHider(MainCameraMovement movement, bool thirdPerson)
+    private static void SetStableCameraBodyHider(MainCameraMovement movement, bool bodyVisible)
     {
-        if (thirdPerson)
+        if (bodyVisible)
         {
             if (_stableCameraBodyHider == null)
             {
